@@ -37,6 +37,7 @@ using UnityEngine;
     	GameObject door_object = doors_transform.GetChild(i).gameObject;
     	RaycastHit hit;
     	Vector3 ray_direction = door_object.transform.forward;
+    	doors_open[i] = false;
 
     	// If another door or hatch is right in front, this door is open
     	if (Physics.Raycast(door_object.transform.position, ray_direction, out hit, 2f)) {

@@ -128,9 +128,10 @@ public class JobTests {
 
   [Fact]
   public void RemoveTakesTheAimedRoomAway() {
-    Do("B", "DownArrow", "wait 0.2", "Mouse0", "wait 1.5", "walk 1 1 11", "Delete");
+    Do("B", "DownArrow", "wait 0.2", "Mouse0", "wait 1.5", "walk 1 1 11", "Delete", "wait 1.5");
     Assert.Null(Find("Hub #2"));
     Assert.Single(Manager.modules);
+    Assert.True(Door("Start Room", "N").activeSelf);
   }
 
   [Fact]
