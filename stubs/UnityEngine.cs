@@ -131,6 +131,7 @@ namespace UnityEngine {
     public IEnumerable<GameObject> Tree(bool inactive = false) => activeSelf || inactive
       ? transform.children.SelectMany(c => c.gameObject.Tree(inactive)).Prepend(this) : Enumerable.Empty<GameObject>();
     public T[] GetComponentsInChildren<T>() => Tree().SelectMany(g => g.components.OfType<T>()).ToArray();
+    public static List<T> InPlay<T>() => all.Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<T>()).ToList();
     public static GameObject Find(string name) => all.FirstOrDefault(g => g.name == name && g.activeInHierarchy);
     public GameObject Copy(Transform parent) {
       GameObject g = new GameObject(name) { tag = tag, activeSelf = activeSelf };
@@ -197,8 +198,6 @@ namespace UnityEngine {
       for (int i = 0; i < 3; i++) if (a[i] >= d[i] || c[i] >= b[i]) return false;
       return true;
     }
-    public static List<BoxCollider> InPlay() =>
-      GameObject.all.Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<BoxCollider>()).ToList();
   }
 
   public static class Physics {
@@ -208,7 +207,7 @@ namespace UnityEngine {
     public static bool Raycast(Vector3 origin, Vector3 d, out RaycastHit hit, float distance) {
       hit = new();
       float best = distance;
-      foreach (BoxCollider box in BoxCollider.InPlay().Where(c => !c.isTrigger)) {
+      foreach (BoxCollider box in GameObject.InPlay<BoxCollider>().Where(c => !c.isTrigger)) {
         box.Bounds(out Vector3 min, out Vector3 max);
         float enter = float.NegativeInfinity, exit = best;
         for (int i = 0; i < 3; i++) {
@@ -257,10 +256,10 @@ namespace UnityEngine {
       Input.down = new HashSet<KeyCode>(keys);
       Time.deltaTime = step;
       Time.time += step;
-      foreach (MonoBehaviour b in Behaviours()) if (started.Add(b)) Send(b, "Start");
-      foreach (MonoBehaviour b in Behaviours()) Send(b, "FixedUpdate");
+      foreach (MonoBehaviour b in GameObject.InPlay<MonoBehaviour>()) if (started.Add(b)) Send(b, "Start");
+      foreach (MonoBehaviour b in GameObject.InPlay<MonoBehaviour>()) Send(b, "FixedUpdate");
       Triggers();
-      foreach (MonoBehaviour b in Behaviours()) Send(b, "Update");
+      foreach (MonoBehaviour b in GameObject.InPlay<MonoBehaviour>()) Send(b, "Update");
       foreach (var i in invokes.Where(i => i.time <= Time.time).OrderBy(i => i.time).ToList()) {
         invokes.Remove(i);
         if (GameObject.all.Contains(i.behaviour.gameObject)) Send(i.behaviour, i.method);
@@ -273,15 +272,12 @@ namespace UnityEngine {
       if (Application.pending is int level) Load(level);
     }
 
-    static List<MonoBehaviour> Behaviours() =>
-      GameObject.all.Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<MonoBehaviour>()).ToList();
-
     static void Send(MonoBehaviour b, string method, params object[] args) =>
       b.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(b, args);
 
     // OnTriggerEnter the first step that a pair with a trigger overlaps, OnTriggerStay after, to both objects
     static void Triggers() {
-      List<BoxCollider> boxes = BoxCollider.InPlay();
+      List<BoxCollider> boxes = GameObject.InPlay<BoxCollider>();
       HashSet<(BoxCollider, BoxCollider)> now = new();
       for (int i = 0; i < boxes.Count; i++) {
         for (int j = i + 1; j < boxes.Count; j++) {
