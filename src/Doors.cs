@@ -23,6 +23,8 @@ using UnityEngine;
   	// All doors start out as present so prefs are easier to draw
   	for (int i = 0; i < n_doors; i ++) {
   		doors_transform.GetChild(i).gameObject.SetActive(true);
+  		// Closed too, so a DisableOpenDoors still pending hides none of them on old flags
+  		doors_open[i] = false;
   	}
 
   	// The random delay gives a new room time to be in place before rays are cast.

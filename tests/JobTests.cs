@@ -132,6 +132,11 @@ public class JobTests {
     Assert.Null(Find("Hub #2"));
     Assert.Single(Manager.modules);
     Assert.True(Door("Start Room", "N").activeSelf);
+    // Removed before the last rebuild hid the door: its rays' delays are random, so thrice
+    for (int i = 0; i < 3; i++) {
+      Do("walk 1 1 1", "wait 0.2", "Mouse0", "wait 0.94", "walk 1 1 11", "Delete", "wait 1.5");
+      Assert.True(Door("Start Room", "N").activeSelf);
+    }
   }
 
   [Fact]
